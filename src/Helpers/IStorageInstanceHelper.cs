@@ -9,5 +9,5 @@ namespace Sellerix.Storage.Web.JqGrid.Rcl.Helpers;
 public interface IStorageInstanceHelper
 {
     GridStorageItem? TryGetGridStorageItem(byte key, int? version = null);
-    Dictionary<string, string> GetViewValuesFromRelatedGrid(RelatedGridAttribute relatedGridAttribute, int version, bool isDetailed = true);
+    Dictionary<string, string> GetViewValuesFromRelatedGrid(RelatedGridAttribute relatedGridAttribute, int? version = null, bool isDetailed = true);
 }

@@ -118,7 +118,7 @@ public class StorageInstanceHelper : IStorageInstanceHelper
         return null;
     }
     
-    public Dictionary<string, string> GetViewValuesFromRelatedGrid(RelatedGridAttribute relatedGridAttribute, int version, bool isDetailed = true)
+    public Dictionary<string, string> GetViewValuesFromRelatedGrid(RelatedGridAttribute relatedGridAttribute, int? version = null, bool isDetailed = true)
     {
         return GetViewValuesFromRelatedGrid(relatedGridAttribute.StorageGrid, version, relatedGridAttribute.DisplayProperty, isDetailed);
     }
@@ -127,7 +127,7 @@ public class StorageInstanceHelper : IStorageInstanceHelper
     /// each value shows only that property; otherwise every data field is joined. Any failure is
     /// logged and gives an empty dictionary.
     /// </summary>
-    private Dictionary<string, string> GetViewValuesFromRelatedGrid(Type storageGrid, int version, string displayPropertyName, bool isDetailed)
+    private Dictionary<string, string> GetViewValuesFromRelatedGrid(Type storageGrid, int? version, string displayPropertyName, bool isDetailed)
     {
         Dictionary<string, string> retDictionary;
         try
