@@ -95,7 +95,9 @@ namespace Sellerix.Storage.Items.Grids
         public IReadOnlyDictionary<StorageKey, GridRowStorageItem> BaseValues => _rows;
         public int Count => _rows.Count;
 
-        public StorageKey GetInnerStorageKey(long innerKey) => new(innerKey << 8 | (byte)GridKey.Key);
+        /// <summary>The row's storage key: the low InnerGridPrimaryKeyLength bytes of innerKey above the grid byte.</summary>
+        public StorageKey GetInnerStorageKey(long innerKey) =>
+            new((innerKey & (1L << 8 * InnerGridPrimaryKeyLength) - 1) << 8 | (byte)GridKey.Key);
 
         public GridRowStorageItem? Get(long innerKey) => _rows.GetValueOrDefault(GetInnerStorageKey(innerKey));
 
