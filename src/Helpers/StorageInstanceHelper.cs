@@ -50,7 +50,7 @@ public class StorageInstanceHelper : IStorageInstanceHelper
             var gridItem = (GridStorageItem)Activator.CreateInstance(grid)!;
             // Checks the row key fits in InnerGridPrimaryKeyLength bytes above the grid byte. With
             // length 2, a key of 0x030201 passes, and 0x04030201 gives null.
-            if (key >> 8 * (gridItem.InnerGridPrimaryKeyLength+1) == 0)
+            if ((ulong)key >> 8 * gridItem.InnerGridPrimaryKeyLength >> 8 == 0)
             {
                 var innerKey = gridItem.GetInnerStorageKey(key >> 8);
 

@@ -262,7 +262,7 @@ public class JqWebGridModel<T> : JqWebGridModel
                         CanAdd = true,
                         CanDelete = true,
                         Separator = "\n",
-                        InnerType = propType.GetElementType()?.Name ?? "String"
+                        InnerType = propType.GetGenericArguments()[0].Name
                     };
 
                     editOptions.OtherOptions = other;
