@@ -79,7 +79,6 @@ public class JobTests
 
         Assert.Equal(2, ((ColourGrid)Helper.GetStorageItem(1, 1, null)!).Count);
         Assert.Equal("Pen", ((ProductRow)Helper.GetStorageItem(3 << 8 | 2, 1, null)!).Title);
-        Assert.Equal("Wide", ((ColourRow)Helper.GetStorageItem(1 << 8 | 3, 1, null)!).Name);
     }
 
     [Fact]

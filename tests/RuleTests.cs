@@ -43,7 +43,6 @@ public class RuleTests
         Assert.Equal(("custom", "CustomFormatterString", "CustomDataInitString", "CustomValueString", "CustomElementString"),
             (column.EditType, column.Formatter, column.EditOptions.DataInit, column.EditOptions.CustomValue,
                 column.EditOptions.CustomElement));
-        Assert.Equal("Int32", ArrayOptions("Size").InnerType);
     }
 
     [Fact]

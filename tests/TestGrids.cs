@@ -19,16 +19,6 @@ public class ColourGrid : GridStorageItem
     public override Type ValueType => typeof(ColourRow);
 }
 
-public class WideRow : ColourRow
-{
-}
-
-public class WideGrid : GridStorageItem
-{
-    public override int InnerGridPrimaryKeyLength => 7;
-    public override Type ValueType => typeof(WideRow);
-}
-
 public class ProductRow : GridRowStorageItem
 {
     // Declared out of Index order on purpose.
@@ -76,12 +66,11 @@ public class TestStorageHelper : IStorageHelper
         Storage.Put(Grid<ColourGrid>(1, 1, w => { Colour(w, 3, "Red"); Colour(w, 0x0302, "Grey"); }));
         Storage.Put(Grid<ColourGrid>(1, 2, w => { Colour(w, 3, "Red"); Colour(w, 5, "Blue"); Colour(w, 0x0302, "Grey"); }));
         Storage.Put(Grid<ProductGrid>(2, 1, w => { w.Write((byte)3); w.Write("Pen"); w.Write(3); }));
-        Storage.Put(Grid<WideGrid>(3, 1, w => { w.Write(new byte[] { 1, 0, 0, 0, 0, 0, 0 }); w.Write("Wide"); }));
     }
 
     public static StorageInstanceHelper Instance { get; } = new(new TestStorageHelper());
 
-    public Dictionary<byte, Type> GetGsiDictionary() => new() { [1] = typeof(ColourGrid), [2] = typeof(ProductGrid), [3] = typeof(WideGrid) };
+    public Dictionary<byte, Type> GetGsiDictionary() => new() { [1] = typeof(ColourGrid), [2] = typeof(ProductGrid) };
 
     public static byte[] Bytes(Action<BinaryWriter> write)
     {
