@@ -129,7 +129,6 @@ public class StorageInstanceHelper : IStorageInstanceHelper
     /// </summary>
     private Dictionary<string, string> GetViewValuesFromRelatedGrid(Type storageGrid, int? version, string displayPropertyName, bool isDetailed)
     {
-        Dictionary<string, string> retDictionary;
         try
         {
             var grid = Storage.GetGrid(storageGrid, version);
@@ -166,14 +165,13 @@ public class StorageInstanceHelper : IStorageInstanceHelper
                 ret.Add(key.GetInnerKey.ToString()!, retVal);
             }
 
-            retDictionary = ret;
+            return ret;
         }
         catch (Exception ex)
         {
             Log.Error(ex);
-            retDictionary = new Dictionary<string, string>();
+            return new Dictionary<string, string>();
         }
-        return retDictionary;
     }
     private string GRSIToViewString(GridRowStorageItem gridRowStorageItem, CachedProperty<DataAttribute>[] dataProperties)
     {

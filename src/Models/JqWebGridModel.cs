@@ -465,7 +465,7 @@ public class JqWebGridModel<T> : JqWebGridModel
 
                 // Columns follow the order returned by GetProperties, and only properties marked
                 // with GridDataAttribute reach this point.
-                columns!.Add(new JqWebGridColumn(modelName!, name, dbColumnName, customSearchOptions, align, formatOptions,
+                columns.Add(new JqWebGridColumn(modelName!, name, dbColumnName, customSearchOptions, align, formatOptions,
                     key, editable, edittype, editOptions, editRules, canSort, sortFormatter, formatter, canSearch,
                     menu, unformatter, hidden)
                 );
